@@ -243,7 +243,7 @@ namespace SolmeTix.Extended.XamarinForms
             {
                 var page = FormsPageHelper.InstantiatePage(info.ViewModelType);
                 page.IsWeakPage = !navParameters.HasFlag(NavParams.StrongView);
-                page.Bundle = BundleHelper.CreateBundle(info.InflateBundleAction);
+                page.Bundle = BundleHelper.CreateBundle(info.InflateBundleAction, null);
                 return page;
             }).ToArray();
 

@@ -1,4 +1,5 @@
 using SolmeTix.Extended.Core;
+using System;
 
 namespace SolmeTix.Extended.XamarinForms
 {
