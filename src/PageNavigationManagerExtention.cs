@@ -15,10 +15,10 @@ namespace SolmeTix.Extended.XamarinForms
         #region Private
         Page Main => Application.Current.MainPage;
         /// <summary>
-        /// Null when the extended page is not a NavigableElement. Every member below then sees a
-        /// null navigation.
+        /// The navigation of the extended page; once the page has left it (popped), the main page's,
+        /// so a pop's continuation still sees the pages that stay.
         /// </summary>
-        INavigation Navigation => (Page as NavigableElement)?.Navigation;
+        INavigation Navigation => (Page?.Parent == null ? Main : Page)?.Navigation;
         /// <summary>
         /// Modal pages cover the navigation stack, so the last modal page counts as current.
         /// </summary>

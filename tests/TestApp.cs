@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using SolmeTix.Extended.Core;
+using Stubs;
+
+namespace SolmeTix.Extended.XamarinForms.Tests
+{
+    public interface IEagerAppProbe { }
+    public interface ILazyAppProbe { }
+
+    /// <summary> An application extension that records what it extended </summary>
+    public class AppProbe : IApplicationExtention
+    {
+        public BindableApplication View;
+        public ApplicationVM ViewModel;
+
+        public void OnExtended(BindableApplication view, ApplicationVM viewModel) => (View, ViewModel) = (view, viewModel);
+
+        public void CleanUp() { }
+    }
+
+    public class EagerAppProbe : AppProbe, IEagerAppProbe { }
+    public class LazyAppProbe : AppProbe, ILazyAppProbe { }
+
+    public class TestModule : Module
+    {
+        public override void RegisterServices(ICompositionBatch batch)
+        {
+            batch.RegisterApplicationExtention<IEagerAppProbe, EagerAppProbe>();
+            batch.RegisterApplicationExtention<ILazyAppProbe, LazyAppProbe>(isLazy: true);
+        }
+    }
+
+    /// <summary> An app on the library, like the example's: its first page is made from rootViewModel </summary>
+    public class TestApp : BindableApplication
+    {
+        readonly Type _rootViewModel;
+
+        public TestApp(Type rootViewModel) => _rootViewModel = rootViewModel;
+
+        /// <summary> What the stand-in showed: page titles and alerts </summary>
+        public static StringWriter Output { get; private set; }
+
+        protected override IEnumerable<Module> CreateModules() => new Module[] { new SolmeTixExtendedXamarinFormsModule(), new TestModule() };
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (_rootViewModel != null)
+                MainPage = FormsPageHelper.InstantiatePage(_rootViewModel).WrapInNavigation();
+        }
+
+        /// <summary> Starts the app on the stand-in, which reads the alerts' answers from input </summary>
+        public static TestApp Start(Type rootViewModel = null, string input = "")
+        {
+            Output = new StringWriter();
+            return FormsPlatform.Start(() => new TestApp(rootViewModel), new StringReader(input), Output);
+        }
+    }
+}
