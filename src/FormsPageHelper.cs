@@ -75,11 +75,11 @@ namespace SolmeTix.Extended.XamarinForms
             string targetResource = null;
             string likelyFilename = name + ".xaml";
 
-            // The first registered resource whose path ends in "<name>.xaml" wins; a suffix match
-            // can also hit "OtherName.xaml".
+            // The first registered resource whose path names "<name>.xaml" itself, in any folder,
+            // wins: "Views/Login.xaml" or "Login.xaml" for "Login", never "OtherLogin.xaml".
             foreach (var res in assembly.GetCustomAttributes<XamlResourceIdAttribute>())
             {
-                if (res.Path.EndsWith(likelyFilename))
+                if (res.Path == likelyFilename || res.Path.EndsWith("/" + likelyFilename))
                 {
                     targetResource = res.ResourceId;
                     break;

@@ -59,3 +59,32 @@ namespace SolmeTix.Extended.XamarinForms.Tests
         }
     }
 }
+
+namespace SolmeTix.Extended.XamarinForms.Tests
+{
+    /// <summary> A page view model that records what it was given; its title is its type's name </summary>
+    public abstract class RecordingVM : ExtendedPageVM
+    {
+        public IPageVMBundle Passed, Returned;
+        public bool HandlesBack;
+
+        protected RecordingVM() => Title = new TextFrame { Text = GetType().Name };
+
+        public override void PassArguments(IPageVMBundle bundle) => Passed = bundle;
+        public override void ReturnArguments(IPageVMBundle bundle) => Returned = bundle;
+        public override bool HandleBackPressed() => HandlesBack;
+    }
+
+    public class HomeVM : RecordingVM { }
+    public class HomePage : BindableContentPage { }
+
+    /// <summary> Shown by Views/Detail.xaml </summary>
+    public class DetailVM : RecordingVM { }
+
+    /// <summary> Has neither a page nor a List.xaml; ShoppingList.xaml is not its </summary>
+    public class ListVM : RecordingVM { }
+
+    public class IgnoredVM : RecordingVM { }
+    [IgnoreBindingInject]
+    public class IgnoredPage : BindableContentPage { }
+}
