@@ -38,10 +38,7 @@ namespace SolmeTix.Extended.XamarinForms
         IEnumerable<BindableContentPage> AllViews => MainNavigation?.ModalStack?.Concat(MainNavigation?.NavigationStack)?.Cast<BindableContentPage>();
         public INavigationManager CurrentManager => this;
         public INavigationManager ExternalManager => null;
-        /// <summary>
-        /// Throws if no page is shown, because CurrentPage is dereferenced without a null check.
-        /// </summary>
-        public ExtendedPageVM CurrentPageVM => CurrentPage.BindingContext as ExtendedPageVM;
+        public ExtendedPageVM CurrentPageVM => CurrentPage?.BindingContext as ExtendedPageVM; // null if no page is shown
         public object CurrentView => CurrentPage;
         public int ViewsCount => AllViews.Count();
 
@@ -172,7 +169,8 @@ namespace SolmeTix.Extended.XamarinForms
                         var pagesAfterBack = AllViews
                             .SkipWhile(p => p != backPage)
                             .Skip(1)
-                            .TakeWhile(p => p != page);
+                            .TakeWhile(p => p != page)
+                            .ToArray();
                         foreach (var v in pagesAfterBack)
                             MainNavigation.RemovePage(v);
                     }

@@ -176,7 +176,7 @@ namespace SolmeTix.Extended.XamarinForms
             Navigation.PushAsync(page).OnCompletedOnUI(() =>
             {
                 if (backPage != null)
-                    foreach (var other in AllViews.SkipWhile(p => p != backPage).Skip(1).TakeWhile(p => p != page))
+                    foreach (var other in AllViews.SkipWhile(p => p != backPage).Skip(1).TakeWhile(p => p != page).ToArray())
                         Navigation.RemovePage(other);
 
                 // Weak pages are removed only after the push, so the new page always stays.

@@ -78,6 +78,11 @@ namespace SolmeTix.Extended.XamarinForms.Tests
     public class HomeVM : RecordingVM { }
     public class HomePage : BindableContentPage { }
 
+    public class AlphaVM : RecordingVM { }
+    public class AlphaPage : BindableContentPage { }
+    public class BetaVM : RecordingVM { }
+    public class BetaPage : BindableContentPage { }
+
     /// <summary> Shown by Views/Detail.xaml </summary>
     public class DetailVM : RecordingVM { }
 
