@@ -137,7 +137,9 @@ namespace Stubs
             public IResourceDictionary GetSystemResources() => new ResourceDictionary();
 
             public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
-            public string RuntimePlatform => throw new NotSupportedException();
+
+            /// <summary> None of the named platforms: every list caching strategy is kept </summary>
+            public string RuntimePlatform => null;
             public Ticker CreateTicker() => throw new NotSupportedException();
             public string GetHash(string input) => throw new NotSupportedException();
             public string GetMD5Hash(string input) => throw new NotSupportedException();

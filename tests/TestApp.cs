@@ -76,7 +76,10 @@ namespace SolmeTix.Extended.XamarinForms.Tests
     }
 
     public class HomeVM : RecordingVM { }
-    public class HomePage : BindableContentPage { }
+    public class HomePage : BindableContentPage
+    {
+        public HomePage() => Content = new Xamarin.Forms.Entry();
+    }
 
     public class AlphaVM : RecordingVM { }
     public class AlphaPage : BindableContentPage { }
@@ -92,4 +95,16 @@ namespace SolmeTix.Extended.XamarinForms.Tests
     public class IgnoredVM : RecordingVM { }
     [IgnoreBindingInject]
     public class IgnoredPage : BindableContentPage { }
+}
+
+namespace SolmeTix.Extended.XamarinForms.Tests
+{
+    public class ItemList : System.Collections.Generic.List<ExtendedItemVM>, IListFrameOut<ExtendedItemVM> { }
+
+    /// <summary> Shown by the compiled Cell_Note </summary>
+    public class NoteVM : ExtendedItemVM { }
+    public class Cell_Note : Xamarin.Forms.ViewCell { }
+
+    /// <summary> Shown by Cell_Photo.xaml </summary>
+    public class PhotoVM : ExtendedItemVM { }
 }
