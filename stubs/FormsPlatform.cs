@@ -116,7 +116,8 @@ namespace Stubs
             _output.Write("> ");
 
             var answer = _input.ReadLine();
-            _output.WriteLine(answer);
+            // A terminal has echoed the answer already.
+            if (_input != Console.In || Console.IsInputRedirected) _output.WriteLine(answer);
             alert.SetResult(alert.Accept != null && answer?.Trim() == "1");
         }
 
