@@ -119,19 +119,7 @@ namespace SolmeTix.Extended.Core
 
         static Type FindType(string typeName)
             => AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(LoadableTypes)
+                .SelectMany(assembly => assembly.GetTypes())
                 .FirstOrDefault(type => string.Equals(type.Name, typeName, StringComparison.OrdinalIgnoreCase));
-
-        static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (System.Reflection.ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(type => type != null);
-            }
-        }
     }
 }
