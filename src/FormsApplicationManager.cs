@@ -188,8 +188,8 @@ namespace SolmeTix.Extended.XamarinForms
                     var current = CurrentPage?.GetViewModel();
                     if (current == null) return;
                     if (inflateBundle != null) current.ReturnArguments(bundle);
-                    // Unlike the other completions this one has no null-conditional call, so the
-                    // bundle must not be null here.
+                    // The bundle is null when nothing was given; CallCompletionIfAvailable is an
+                    // extension method and then does nothing.
                     bundle.CallCompletionIfAvailable(current);
                 });
         }

@@ -99,10 +99,13 @@ namespace SolmeTix.Extended.XamarinForms.Tests
             Assert.Equal("HomeVM AlphaVM", Stack);
         }
 
-        [Fact]
-        public void GoBackAndShowView_ReplacesTheTop_GoBackToAndShowView_ThePagesAboveTheTarget()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void GoBackAndShowView_ReplacesTheTop_GoBackToAndShowView_ThePagesAboveTheTarget(bool global)
         {
-            var navigation = Start();
+            var pageNavigation = Start();
+            var navigation = global ? AppContext.NavigationManager : pageNavigation;
             navigation.ShowView<AlphaVM>(NavParams.Sticky);
             navigation.GoBackAndShowView<BetaVM>(true);
             Assert.Equal("HomeVM BetaVM", Stack);
@@ -112,10 +115,13 @@ namespace SolmeTix.Extended.XamarinForms.Tests
             Assert.Equal("HomeVM DetailVM", Stack);
         }
 
-        [Fact]
-        public void GoBackToRoot_ReturnsArgumentsOnlyWhenGiven()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void GoBackToRoot_ReturnsArgumentsOnlyWhenGiven(bool global)
         {
-            var navigation = Start();
+            var pageNavigation = Start();
+            var navigation = global ? AppContext.NavigationManager : pageNavigation;
             var home = (HomeVM)navigation.CurrentPageVM;
             navigation.ShowView<AlphaVM>(NavParams.Sticky);
             navigation.ShowView<BetaVM>(NavParams.Sticky);
