@@ -10,11 +10,11 @@ namespace SolmeTix.Extended.XamarinForms.Tests
 {
     public class NavigationTests
     {
-        /// <summary> Starts the app on HomeVM's page and gives that view model's navigation manager </summary>
-        static INavigationManager Start()
+        /// <summary> Starts the app on HomeVM's page and gives that view model's navigation manager, or the global one </summary>
+        static INavigationManager Start(bool global = false)
         {
             TestApp.Start(typeof(HomeVM));
-            return AppContext.NavigationManager.CurrentPageVM.GetExtention<INavigationManager>();
+            return global ? AppContext.NavigationManager : AppContext.NavigationManager.CurrentPageVM.GetExtention<INavigationManager>();
         }
 
         static string Stack => string.Join(" ", Application.Current.MainPage.Navigation.NavigationStack.Select(page => page.Title));
@@ -28,8 +28,7 @@ namespace SolmeTix.Extended.XamarinForms.Tests
         [InlineData(true)]
         public void ShowView_ThenGoBack_CarriesArgumentsAndCompletionsBothWays(bool global)
         {
-            var pageNavigation = Start();
-            var navigation = global ? AppContext.NavigationManager : pageNavigation;
+            var navigation = Start(global);
             var home = (HomeVM)navigation.CurrentPageVM;
             ExtendedPageVM shown = null, reached = null;
 
@@ -104,8 +103,7 @@ namespace SolmeTix.Extended.XamarinForms.Tests
         [InlineData(true)]
         public void GoBackAndShowView_ReplacesTheTop_GoBackToAndShowView_ThePagesAboveTheTarget(bool global)
         {
-            var pageNavigation = Start();
-            var navigation = global ? AppContext.NavigationManager : pageNavigation;
+            var navigation = Start(global);
             navigation.ShowView<AlphaVM>(NavParams.Sticky);
             navigation.GoBackAndShowView<BetaVM>(true);
             Assert.Equal("HomeVM BetaVM", Stack);
@@ -120,8 +118,7 @@ namespace SolmeTix.Extended.XamarinForms.Tests
         [InlineData(true)]
         public void GoBackToRoot_ReturnsArgumentsOnlyWhenGiven(bool global)
         {
-            var pageNavigation = Start();
-            var navigation = global ? AppContext.NavigationManager : pageNavigation;
+            var navigation = Start(global);
             var home = (HomeVM)navigation.CurrentPageVM;
             navigation.ShowView<AlphaVM>(NavParams.Sticky);
             navigation.ShowView<BetaVM>(NavParams.Sticky);
@@ -146,8 +143,7 @@ namespace SolmeTix.Extended.XamarinForms.Tests
         [Fact]
         public void Global_StrongViewStays_KeepExistingViewReuses_DestroyLastLeavesOnlyTheNew()
         {
-            TestApp.Start(typeof(HomeVM));
-            var navigation = AppContext.NavigationManager;
+            var navigation = Start(global: true);
             navigation.ShowView<AlphaVM>(NavParams.StrongView);
             navigation.ShowView<AlphaVM>(NavParams.StrongView);
             Assert.Equal("HomeVM AlphaVM AlphaVM", Stack);
