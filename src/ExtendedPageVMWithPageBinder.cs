@@ -17,7 +17,7 @@ namespace SolmeTix.Extended.XamarinForms
         {
             // The page title follows every later change of Title.Text. The next call copies the
             // current value once.
-            SubscribeOnPropertyChanged(Frame.Title, nameof(@Frame.Title.Text), UpdateTitle);
+            SubscribeOnPropertyChanged(Frame.Title, nameof(Frame.Title.Text), UpdateTitle);
             UpdateTitle();
         }
 

@@ -89,8 +89,7 @@ namespace SolmeTix.Extended.XamarinForms
             // This fallback runs only when no resource id attribute matched.
             if (targetResource.IsNullOrEmpty())
             {
-                var xamlResources = XamlResources;
-                if (xamlResources.TryGetValue(name, out targetResource))
+                if (XamlResources.TryGetValue(name, out targetResource))
                 {
                     var result = ReadResourceAsXaml(assembly, targetResource);
                     if (result != null) return result;

@@ -30,7 +30,7 @@ namespace SolmeTix.Extended.XamarinForms
         public INotification<bool?> ShowError(string message, string title = null, string acceptButtonTitle = null)
         {
             // Close yields false. Pressing the button yields true.
-            var shell = new NotificationShell<bool?>((bool?)false);
+            var shell = new NotificationShell<bool?>(false);
 
             Page.DisplayAlert(title, message, acceptButtonTitle ?? "Ок").ContinueWith(t => shell.Awaiter.TrySetResult(true));
 
