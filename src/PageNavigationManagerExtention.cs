@@ -85,12 +85,12 @@ namespace SolmeTix.Extended.XamarinForms
             // completion runs. If the page now on top has no view model, neither happens.
             Navigation.PopAsync().OnCompletedOnUI(page =>
             {
-                var parentPage = CurrentPage?.GetViewModel();
-                if (parentPage == null) return;
+                var parentViewModel = CurrentPage?.GetViewModel();
+                if (parentViewModel == null) return;
 
-                if (inflateBundle != null) parentPage.ReturnArguments(bundle);
+                if (inflateBundle != null) parentViewModel.ReturnArguments(bundle);
 
-                bundle?.CallCompletionIfAvailable(parentPage);
+                bundle?.CallCompletionIfAvailable(parentViewModel);
             });
         }
         #endregion
@@ -103,7 +103,7 @@ namespace SolmeTix.Extended.XamarinForms
 
             // Captured before the push, so the page removed afterwards is the old top, not the new
             // page.
-            var parenPage = CurrentPage;
+            var oldTopPage = CurrentPage;
 
             var newPage = FormsPageHelper.InstantiatePage<T>();
             newPage.Bundle = BundleHelper.CreateBundle(inflateBundle, completion);
@@ -111,7 +111,7 @@ namespace SolmeTix.Extended.XamarinForms
 
             // The old top is removed only once the push has finished. The new page takes its
             // place.
-            Navigation.PushAsync(newPage).OnCompletedOnUI(() => Navigation.RemovePage(parenPage));
+            Navigation.PushAsync(newPage).OnCompletedOnUI(() => Navigation.RemovePage(oldTopPage));
         }
         #endregion
 
@@ -143,12 +143,12 @@ namespace SolmeTix.Extended.XamarinForms
                 {
                     Navigation.PopAsync().OnCompletedOnUI(() =>
                     {
-                        var parentPage = CurrentPage?.GetViewModel();
-                        if (parentPage == null) return;
+                        var parentViewModel = CurrentPage?.GetViewModel();
+                        if (parentViewModel == null) return;
 
-                        if (inflateBundle != null) parentPage.ReturnArguments(bundle);
+                        if (inflateBundle != null) parentViewModel.ReturnArguments(bundle);
 
-                        bundle?.CallCompletionIfAvailable(parentPage);
+                        bundle?.CallCompletionIfAvailable(parentViewModel);
                     });
                 }
                 else
@@ -193,12 +193,12 @@ namespace SolmeTix.Extended.XamarinForms
             // Arguments are returned to the root only when inflateBundle was given.
             Navigation.PopToRootAsync().OnCompletedOnUI(() =>
             {
-                var parentPage = CurrentPage?.GetViewModel();
-                if (parentPage == null) return;
+                var parentViewModel = CurrentPage?.GetViewModel();
+                if (parentViewModel == null) return;
 
-                if (inflateBundle != null)  parentPage.ReturnArguments(bundle);
+                if (inflateBundle != null)  parentViewModel.ReturnArguments(bundle);
 
-                bundle.CallCompletionIfAvailable(parentPage);
+                bundle.CallCompletionIfAvailable(parentViewModel);
             });
         }
         #endregion
