@@ -129,7 +129,7 @@ namespace SolmeTix.Extended.XamarinForms
 
             // These are the pages above backPage, bottom to top. For stack A B C D with backPage
             // B, this gives C D.
-            BindableContentPage[] pagesForRemove = AllViews? // PagesBackward
+            BindableContentPage[] pagesForRemove = AllViews?
                 .SkipWhile(p => p != backPage)
                 .Skip(1)
                 .ToArray();
@@ -282,9 +282,9 @@ namespace SolmeTix.Extended.XamarinForms
 
                 // Example with P0 P1 P2: P2 is pushed, P1 is inserted before P2, then P0 before
                 // P1, giving P0 P1 P2 with P2 on top.
-                for (int i = pages.Length - 2; i >= 0; i--) // 2 ... 1 --> 0 === L1 L2 L3 L4 --> L2 L3 L4 ... L3 L4 ... L4
+                for (int i = pages.Length - 2; i >= 0; i--)
                 {
-                    Navigation.InsertPageBefore(pages[i], lastPage); // L1_Page[i] -> L2_Page[?] -> [L3_Page[i+1]] -> L4_Page[i+2]
+                    Navigation.InsertPageBefore(pages[i], lastPage);
                     lastPage = pages[i];
                 }
             });
